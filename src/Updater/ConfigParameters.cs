@@ -191,7 +191,7 @@ namespace Updater
 			{
 				if (this.type == typeof(string))
 				{
-					StringBuilder buffer = new StringBuilder();
+					StringBuilder buffer = new StringBuilder(256);
 					GetPrivateProfileString(appName, this.keyName, (string)this.defaultValue, buffer, 256, filePath);
 					this.value = buffer.ToString();
 				}
@@ -202,7 +202,7 @@ namespace Updater
 				}
 				if (this.type == typeof(bool))
 				{
-					StringBuilder buffer = new StringBuilder();
+					StringBuilder buffer = new StringBuilder(256);
 					GetPrivateProfileString(appName, this.keyName, ((bool)this.defaultValue) ? "true" : "false", buffer, 256, filePath);
 					string reg = buffer.ToString().ToLower();
 					// Case-insensitive. Only "true" or "on" count as true; "yes" or "1" give
