@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Updater
@@ -23,6 +25,11 @@ namespace Updater
 			string exePath = Path.GetFullPath(args[0]);
 			bool fromConfig = args.Length > 1 && args[1] == "/config";
 			Directory.SetCurrentDirectory(Path.GetDirectoryName(exePath));
+			ConfigParameters config = new ConfigParameters(Path.GetFullPath("config.txt"), "Config");
+			config.loadParameters();
+			CultureInfo culture = new CultureInfo((int)config.getParameter("Language") == 1 ? "en-US" : "ja-JP");
+			Thread.CurrentThread.CurrentCulture = culture;
+			Thread.CurrentThread.CurrentUICulture = culture;
 			Application.EnableVisualStyles();
 			Application.Run(new FrmUpdater(exePath, fromConfig));
 			if (runRefRain)

@@ -54,6 +54,13 @@ namespace Updater
 			string zipPath = null;
 			try
 			{
+				ConfigParameters config = new ConfigParameters(Path.Combine(this.gameFolder, "config.txt"), "Config");
+				config.loadParameters();
+				if (!(bool)config.getParameter("EnableAutoUpdate") && !this.fromConfig)
+				{
+					this.status = UpdateStatus.STATUS_NOT_MODIFIED;
+					return;
+				}
 				this.form.UpdateStatus(Resources.Checking);
 				string version;
 				using (WebResponse response = this.Open(url + "version.txt"))
@@ -72,7 +79,7 @@ namespace Updater
 				{
 					return;
 				}
-				if (!this.form.ShowConfirmDialog(version))
+				if ((bool)config.getParameter("EnableUpdateConfirm") && !this.form.ShowConfirmDialog(version))
 				{
 					this.status = UpdateStatus.STATUS_CANCELED;
 					this.form.UpdateStatus(Resources.UpdateCanceled);
