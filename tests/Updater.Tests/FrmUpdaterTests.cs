@@ -27,6 +27,7 @@ namespace Updater.Tests
 		private readonly ManualResetEvent released = new ManualResetEvent(false);
 		private bool stall = false;
 		private bool accept = true;
+		private int requests = 0;
 		private string status;
 		private string percentage;
 
@@ -63,6 +64,7 @@ namespace Updater.Tests
 				while (true)
 				{
 					HttpListenerContext context = this.listener.GetContext();
+					this.requests++;
 					bool version = context.Request.Url.AbsolutePath == "/version.txt";
 					byte[] body = version ? Encoding.ASCII.GetBytes("2.0\r\n") : this.zip;
 					context.Response.ContentLength64 = body.Length;
@@ -128,6 +130,24 @@ namespace Updater.Tests
 			this.Run(true, form => Find(form, "CancelBtn").Text == Resources.Close);
 			Assert.Equal(Resources.UpToDate, this.status);
 			Assert.False(Program.runRefRain);
+		}
+
+		[Fact]
+		public void AutoUpdateOffClosesWithoutAskingTheServer()
+		{
+			File.WriteAllText(Path.Combine(this.game, "config.txt"), "[Config]\nEnableAutoUpdate = off\n");
+			this.Run(false, form => false);
+			Assert.True(Program.runRefRain);
+			Assert.Equal(0, this.requests);
+		}
+
+		[Fact]
+		public void UpdateConfirmOffInstallsWithoutTheDialog()
+		{
+			File.WriteAllText(Path.Combine(this.game, "config.txt"), "[Config]\nEnableUpdateConfirm = off\n");
+			this.accept = false;
+			this.Run(false, ShowsStart);
+			Assert.Equal("2.0", File.ReadAllText(Path.Combine(this.game, "version.txt")));
 		}
 
 		[Fact]
