@@ -96,12 +96,8 @@ namespace Updater
 					byte[] buffer = new byte[8192];
 					long total = 0;
 					int count;
-					while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
+					while (!this.stopped && (count = input.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						if (this.stopped)
-						{
-							return;
-						}
 						output.Write(buffer, 0, count);
 						total += count;
 						if (response.ContentLength > 0)
@@ -109,6 +105,10 @@ namespace Updater
 							this.form.UpdateProgress((int)(total * 100 / response.ContentLength));
 						}
 					}
+				}
+				if (this.stopped)
+				{
+					return;
 				}
 				using (ZipArchive archive = ZipFile.OpenRead(zipPath))
 				{
