@@ -32,6 +32,7 @@ namespace Updater
 		private UpdateThread updateThread;
 		private System.Threading.Thread thread;
 		private bool IsClosing = false;
+		private System.Threading.ManualResetEvent closingEvent = new System.Threading.ManualResetEvent(false);
 		private readonly bool fromConfig;
 		public FrmUpdater(string exePath, bool fromConfig)
 		{
@@ -204,6 +205,7 @@ namespace Updater
 				this.UpdateStatus( Updater.Properties.Resources.AbortUpdate );
 				this.updateThread.Stop();
 				this.IsClosing = true;
+				this.closingEvent.Set();
 			}
 			// Join stays outside the lock because the worker may be waiting for it in
 			// UpdateStatus.
@@ -270,9 +272,15 @@ namespace Updater
 		public bool ShowConfirmDialog( string version )
 		{
 			this.showConfirmDialogDelegate = new ShowConfirmDialogDelegate( this.ShowConfirmDialogFromSameThread );
-			// Invoke blocks the worker until the player answers. Any result but Yes, including
-			// closing the dialog, counts as a decline.
-			return (bool)this.Invoke( this.showConfirmDialogDelegate, new object[]{ version } );
+			// The worker waits until the player answers, or until FormClosing, whose Join waits for
+			// the worker. Any result but Yes, including closing the dialog or the window, counts as a
+			// decline.
+			IAsyncResult result = this.BeginInvoke( this.showConfirmDialogDelegate, new object[]{ version } );
+			if ( System.Threading.WaitHandle.WaitAny( new System.Threading.WaitHandle[]{ result.AsyncWaitHandle, this.closingEvent } ) != 0 )
+			{
+				return false;
+			}
+			return (bool)this.EndInvoke( result );
 		}
 
 		public bool ShowConfirmDialogFromSameThread( string version )

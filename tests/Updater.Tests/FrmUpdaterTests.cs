@@ -25,6 +25,7 @@ namespace Updater.Tests
 		private readonly byte[] zip;
 		private readonly HttpListener listener = new HttpListener();
 		private readonly ManualResetEvent released = new ManualResetEvent(false);
+		private readonly ManualResetEvent answer = new ManualResetEvent(true);
 		private bool stall = false;
 		private bool accept = true;
 		private int requests = 0;
@@ -67,6 +68,7 @@ namespace Updater.Tests
 					this.requests++;
 					bool version = context.Request.Url.AbsolutePath == "/version.txt";
 					byte[] body = version ? Encoding.ASCII.GetBytes("2.0\r\n") : this.zip;
+					this.answer.WaitOne();
 					context.Response.ContentLength64 = body.Length;
 					context.Response.OutputStream.Write(body, 0, this.stall && !version ? body.Length / 2 : body.Length);
 					this.released.WaitOne(this.stall && !version ? -1 : 0);
@@ -183,8 +185,23 @@ namespace Updater.Tests
 		}
 
 		[Fact]
-		public void ClosingDuringTheDownloadStopsItAndInstallsNothing()
+		public void ClosingBeforeTheQuestionOrDuringTheDownloadInstallsNothing()
 		{
+			// The server answers only once the UI thread is busy, so the worker asks just before
+			// the window closes.
+			this.answer.Reset();
+			this.Run(false, delegate
+			{
+				if (this.requests == 0)
+				{
+					return false;
+				}
+				this.answer.Set();
+				Thread.Sleep(500);
+				return true;
+			});
+			Assert.Empty(Directory.GetFileSystemEntries(this.game));
+
 			this.stall = true;
 			this.Run(false, form => ((ProgressBar)Find(form, "ProgressBar")).Value > 0);
 			Assert.Empty(Directory.GetFileSystemEntries(this.game));
