@@ -71,6 +71,7 @@ namespace Updater
 			// Shift_JIS.
 			System.IO.StreamReader sr = new System.IO.StreamReader(myAssembly.GetManifestResourceStream(configTemplate[lang]), Encoding.GetEncoding("Shift_JIS"));
 			string buffer = sr.ReadToEnd();
+			sr.Close();
 			foreach (ConfigParameter param in this.parameterList)
 			{
 				object value = param.Value;
