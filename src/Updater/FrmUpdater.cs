@@ -310,7 +310,7 @@ namespace Updater
 			this.CancelBtn.Text = text;
 		}
 
-		private delegate void UpdateButtonTextDelegate(string version);
+		private delegate void UpdateButtonTextDelegate(string text);
 		private void CloseTimer_Tick(object sender, EventArgs e)
 		{
 			// Runs on the UI thread. When there is nothing to update, the window closes on its own
