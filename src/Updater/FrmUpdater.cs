@@ -286,8 +286,7 @@ namespace Updater
 		public bool ShowConfirmDialogFromSameThread( string version )
 		{
 			FrmDialog d = new FrmDialog(version);
-            DialogResult ret = d.ShowDialog(this);
-            return ret == DialogResult.Yes;
+			return d.ShowDialog(this) == DialogResult.Yes;
 		}
 
 		private delegate bool ShowConfirmDialogDelegate( string version );
